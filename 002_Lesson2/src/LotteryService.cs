@@ -58,7 +58,7 @@ namespace Lesson2
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall)]
     public class LotteryService
     {
-        string filePath = HttpContext.Current.Server.MapPath(@"~\Tickets.txt");
+        string filePath = HttpContext.Current.Server.MapPath("~/Tickets.txt");
 
         [WebGet(UriTemplate = "Lottery/{Name}/{LastName}")]
         public List<string> GetMyTickets(string Name, string LastName)

@@ -1,0 +1,1 @@
+<%@ Application Inherits="Lesson2.Global" %>
