@@ -127,17 +127,16 @@ namespace LotteryTests
         }
 
         [Fact]
-        public void UpdateTicketAppendsANewNumberAndKeepsTheOldLine()
+        public void UpdateTicketReplacesTheLineWithANewNumber()
         {
             Click("btnGetMyTickets");
             List.SelectedIndex = 0;
             string shown = ClickAndCloseBox("btnUpdateTicket");
             string[] lines = File.ReadAllLines(Tickets);
-            Assert.Equal(new[] { Ann, Bob }, lines.Take(2));
-            Assert.Equal(3, lines.Length);
-            Assert.NotEqual(Ann.Substring(0, 36), lines[2].Substring(0, 36));
-            Assert.Equal(Ann.Substring(36, 28), lines[2].Substring(36, 28));
-            Assert.Contains(lines[2], shown);
+            Assert.Equal(new[] { Bob }, lines.Skip(1));
+            Assert.NotEqual(Ann.Substring(0, 36), lines[0].Substring(0, 36));
+            Assert.Equal(Ann.Substring(36, 28), lines[0].Substring(36, 28));
+            Assert.Contains(lines[0], shown);
         }
 
         [Fact]

@@ -58,12 +58,15 @@ namespace Lesson2
     [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerCall)]
     public class LotteryService
     {
+        // Each call runs on a new instance, so the lock that keeps one writer at a time on the file is static.
+        static readonly object ticketsLock = new object();
+
         string filePath = HttpContext.Current.Server.MapPath("~/Tickets.txt");
 
         [WebGet(UriTemplate = "Lottery/{Name}/{LastName}")]
         public List<string> GetMyTickets(string Name, string LastName)
         {
-            return File.ReadAllLines(filePath).Where(line => line.Contains(Name + LastName)).ToList();
+            return File.ReadAllLines(filePath).Where(line => line.Contains("|" + Name + LastName + "|")).ToList();
         }
         
         [WebInvoke(UriTemplate = "Lottery/Create/{Name}/{Surname}", Method = "POST")]
@@ -76,7 +79,10 @@ namespace Lesson2
                 TicketDate = DateTime.Now
             };
 
-            File.AppendAllLines(filePath, new[] { ticket.ToString()});
+            lock (ticketsLock)
+            {
+                File.AppendAllLines(filePath, new[] { ticket.ToString()});
+            }
 
             return ticket;
         }
@@ -84,26 +90,31 @@ namespace Lesson2
         [WebInvoke(UriTemplate = "Lottery/Update/{TicketNumber}", Method = "PUT")]
         public string UpdateMyTicketNumber(string TicketNumber)
         {
-            string oldTicket = File.ReadAllLines(filePath).Where(line => HasNumber(line, TicketNumber)).First();
-            string[] ticketItemsArray = oldTicket.Split(new[] { '|' });
+            lock (ticketsLock)
+            {
+                string oldTicket = File.ReadAllLines(filePath).Where(line => HasNumber(line, TicketNumber)).First();
+                string[] ticketItemsArray = oldTicket.Split(new[] { '|' });
 
-            string newTicket = string.Join(
-                        "|", 
-                        Guid.NewGuid().ToString(),
-                        ticketItemsArray[1],
-                        ticketItemsArray[2],
-                        "Is New? ",
-                        true.ToString()
-                        );
-            File.AppendAllLines(filePath, new[] {newTicket});
-            return newTicket;
+                string newTicket = string.Join(
+                            "|", 
+                            Guid.NewGuid().ToString(),
+                            ticketItemsArray[1],
+                            ticketItemsArray[2],
+                            "Is New? " + true.ToString()
+                            );
+                File.WriteAllLines(filePath, File.ReadAllLines(filePath).Select(line => line == oldTicket ? newTicket : line));
+                return newTicket;
+            }
         }
 
         [WebInvoke(UriTemplate = "Lottery/Delete/{TicketNumber}", Method = "DELETE")]
         public void DeleteMyTicket(string TicketNumber)
         {
-            string[] lines = File.ReadAllLines(filePath).Where(line => !HasNumber(line, TicketNumber)).ToArray();
-            File.WriteAllLines(filePath, lines);
+            lock (ticketsLock)
+            {
+                string[] lines = File.ReadAllLines(filePath).Where(line => !HasNumber(line, TicketNumber)).ToArray();
+                File.WriteAllLines(filePath, lines);
+            }
         }
 
         private static bool HasNumber(string line, string ticketNumber)
