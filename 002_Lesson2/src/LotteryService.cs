@@ -92,7 +92,8 @@ namespace Lesson2
         {
             lock (ticketsLock)
             {
-                string oldTicket = File.ReadAllLines(filePath).Where(line => HasNumber(line, TicketNumber)).First();
+                string[] lines = File.ReadAllLines(filePath);
+                string oldTicket = lines.Where(line => HasNumber(line, TicketNumber)).First();
                 string[] ticketItemsArray = oldTicket.Split(new[] { '|' });
 
                 string newTicket = string.Join(
@@ -102,7 +103,7 @@ namespace Lesson2
                             ticketItemsArray[2],
                             "Is New? " + true.ToString()
                             );
-                File.WriteAllLines(filePath, File.ReadAllLines(filePath).Select(line => line == oldTicket ? newTicket : line));
+                File.WriteAllLines(filePath, lines.Select(line => line == oldTicket ? newTicket : line));
                 return newTicket;
             }
         }
